@@ -332,18 +332,18 @@ namespace KNmPerioBD
             }
             catch (CommunicationException e)
             {
-                // A lost connection or a timeout during login gives a result of 0 with the
-                // exception text in p_txtError instead of throwing. InicializaServer depends on
-                // this when it calls back in.
+                // A lost connection or a timeout during login gives a result of 1 with the
+                // exception text in p_txtError instead of throwing, so InicializaServer raises it
+                // when it calls back in.
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)
             {
@@ -559,14 +559,13 @@ namespace KNmPerioBD
         /// Rebuilds the channel from the endpoint values kept by the last Set_Appserver and logs in
         /// again with the input kept by the last ProgramLogin. Both must have run once before any
         /// retry; otherwise this runs with null values. A login result of 1 is raised as a COM
-        /// error carrying the server's error text.
+        /// error carrying its error text.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // ProgramLogin turns a lost connection or a timeout into a return of 0, so a failed
-            // reconnect does not throw here, and the retried call that follows runs on the new
-            // channel.
+            // ProgramLogin turns a lost connection or a timeout into a return of 1, so a failed
+            // reconnect throws here and the call is not repeated without a login.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
@@ -574,12 +573,14 @@ namespace KNmPerioBD
         #endregion
         /// <summary>
         /// Must be called before any other member, since com stays null until then. Each call
-        /// replaces the channel and does not close the one before it.
+        /// replaces the channel and aborts the one before it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
 
             var wrapper = new ServiceWrapper<KNmPerioBD.ServiceReference.IKNmPerioWCF>(valueA, valueB);
             com = wrapper.Channel;

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KNmPerioBD;
@@ -54,6 +55,10 @@ namespace KNmPerioBD.Tests
         {
             var ex = Assert.Throws<COMException>(() => Cliente.BuscarFechaServidor());
             Assert.Equal("Sesión no iniciada", ex.Message);
+            // A new Set_Appserver releases the channel it replaces.
+            var anterior = (IClientChannel)typeof(KNmPerio).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(perio);
+            Cliente.Set_Appserver("localhost", port.ToString());
+            Assert.Equal(CommunicationState.Closed, anterior.State);
         }
 
         [Fact]
@@ -65,6 +70,10 @@ namespace KNmPerioBD.Tests
             Assert.Equal("Usuario o clave no válidos", error);
             Assert.Equal(0, Login("ana", "clave", out datos, out error));
             Assert.Equal(new object[] { "ana" }, datos);
+            // A login whose connection is lost is not reported as a success.
+            Reiniciar();
+            Assert.Equal(1, Login("ana", "clave", out datos, out error));
+            Assert.NotEqual("", error);
         }
 
         [Fact]
