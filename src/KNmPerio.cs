@@ -11,10 +11,10 @@ namespace KNmPerioBD
     public interface IKNmPerio
     {
         /// <summary>
-        /// valueA and valueB are passed on to ServiceWrapper to build the channel, and they are
-        /// kept so the channel can be rebuilt later.
+        /// servidor (the host) and puerto (the port) are passed on to ServiceWrapper to build the
+        /// channel, and they are kept so the channel can be rebuilt later.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -49,8 +49,8 @@ namespace KNmPerioBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
 
         #endregion
 
@@ -563,7 +563,7 @@ namespace KNmPerioBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             // ProgramLogin turns a lost connection or a timeout into a return of 1, so a failed
             // reconnect throws here and the call is not repeated without a login.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -575,14 +575,14 @@ namespace KNmPerioBD
         /// Must be called before any other member, since com stays null until then. Each call
         /// replaces the channel and aborts the one before it.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
             if (com != null)
                 ((IClientChannel)com).Abort();
 
-            var wrapper = new ServiceWrapper<KNmPerioBD.ServiceReference.IKNmPerioWCF>(valueA, valueB);
+            var wrapper = new ServiceWrapper<KNmPerioBD.ServiceReference.IKNmPerioWCF>(servidor, puerto);
             com = wrapper.Channel;
         }
 

@@ -8,14 +8,14 @@ namespace KactusDiscovery
 {
     /// <summary>
     /// Builds the net.tcp channel to the application server for the contract T, at
-    /// net.tcp://valueA:valueB/T, with no transport security.
+    /// net.tcp://servidor:puerto/T, with no transport security.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string puerto)
         {
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress(string.Format("net.tcp://{0}:{1}/{2}", valueA, valueB, typeof(T).Name)));
+                new EndpointAddress(string.Format("net.tcp://{0}:{1}/{2}", servidor, puerto, typeof(T).Name)));
             OperationKnownTypesBehavior.ApplyTo(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
         }
