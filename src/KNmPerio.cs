@@ -468,8 +468,7 @@ namespace KNmPerioBD
             try
             {
                 object[] pArrDataIN =(object[]) pDataIN;
-                int retValue = com.GenerarRMT(pArrDataIN);
-                return retValue;
+                return com.GenerarRMT(pArrDataIN);
             }
             catch (FaultException e)
             {
@@ -582,8 +581,7 @@ namespace KNmPerioBD
             if (com != null)
                 ((IClientChannel)com).Abort();
 
-            var wrapper = new ServiceWrapper<KNmPerioBD.ServiceReference.IKNmPerioWCF>(servidor, puerto);
-            com = wrapper.Channel;
+            com = new ServiceWrapper<ServiceReference.IKNmPerioWCF>(servidor, puerto).Channel;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
