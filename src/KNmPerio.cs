@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using Microsoft.Win32;
 using KactusDiscovery;
 
 namespace KNmPerioBD
